@@ -1,0 +1,18 @@
+/*
+ * Builds the output frame from the transformed input; Guide is set only by a physical touchpad
+ * press, and the mute and touchpad flags are cleared.
+ */
+namespace Aster.Core;
+
+public static class ControllerOutputFrame
+{
+    public static InputFrame Compose(InputFrame transformed, InputFrame physical)
+    {
+        InputFrame frame = transformed;
+        frame.Buttons = (transformed.Buttons & ~PadButton.Guide)
+            | (physical.TouchpadPressed ? PadButton.Guide : 0);
+        frame.MutePressed = false;
+        frame.TouchpadPressed = false;
+        return frame;
+    }
+}

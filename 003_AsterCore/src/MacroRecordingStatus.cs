@@ -1,0 +1,13 @@
+/*
+ * Describes a macro recording; IsActive is true while armed, waiting for first input, or
+ * recording.
+ */
+namespace Aster.Core;
+
+public sealed record MacroRecordingStatus(
+    MacroRecordingState State, int ElapsedMs, int StepCount, bool IncludeSticks,
+    string Message)
+{
+    public bool IsActive => State is MacroRecordingState.Armed
+        or MacroRecordingState.WaitingForFirstInput or MacroRecordingState.Recording;
+}
