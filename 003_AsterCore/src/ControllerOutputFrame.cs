@@ -8,11 +8,13 @@ public static class ControllerOutputFrame
 {
     public static InputFrame Compose(InputFrame transformed, InputFrame physical)
     {
-        InputFrame frame = transformed;
-        frame.Buttons = (transformed.Buttons & ~PadButton.Guide)
-            | (physical.TouchpadPressed ? PadButton.Guide : 0);
-        frame.MutePressed = false;
-        frame.TouchpadPressed = false;
+        InputFrame frame = transformed with
+        {
+            Buttons = (transformed.Buttons & ~PadButton.Guide)
+                | (physical.TouchpadPressed ? PadButton.Guide : 0),
+            MutePressed = false,
+            TouchpadPressed = false,
+        };
         return frame;
     }
 }

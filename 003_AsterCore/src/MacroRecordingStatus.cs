@@ -1,5 +1,5 @@
 /*
- * Describes a macro recording; IsActive is true while armed, waiting for first input, or
+ * Describes a macro recording; IsActive is true while waiting for a neutral frame, armed, or
  * recording.
  */
 namespace Aster.Core;
@@ -9,5 +9,5 @@ public sealed record MacroRecordingStatus(
     string Message)
 {
     public bool IsActive => State is MacroRecordingState.Armed
-        or MacroRecordingState.WaitingForFirstInput or MacroRecordingState.Recording;
+        or MacroRecordingState.WaitingForNeutral or MacroRecordingState.Recording;
 }

@@ -97,4 +97,45 @@ public sealed class ControllerProfile
     public MacroPauseShortcutSettings MacroPauseShortcut { get; set; } = new();
     public ProcessingShortcutSettings ProcessingShortcut { get; set; } = new();
     public TurboShortcutSettings TurboShortcut { get; set; } = new();
+
+    public bool RecoilEnabled { get; set; }
+    public ActivationMode RecoilActivation { get; set; }
+    public PadButton RecoilHoldButton { get; set; }
+    public List<RecoilPreset> RecoilPresets { get; set; } = new();
+    public RecoilLoadoutSettings RecoilLoadout { get; set; } = new();
+    public bool MicroEnabled { get; set; }
+    public ActivationMode MicroActivation { get; set; }
+    public PadButton MicroHoldButton { get; set; }
+    public AimMovementSettings AimMovement { get; set; } = new();
+}
+
+public sealed class ProcessingShortcutSettings
+{
+    public bool Enabled { get; set; }
+    public ProcessingShortcutKind Kind { get; set; }
+    public PadButton Button { get; set; }
+}
+
+public sealed class RecoilPreset
+{
+    public string Id { get; set; } = Guid.NewGuid().ToString("N");
+    public ActivationMode Activation { get; set; }
+    public PadButton HoldButton { get; set; }
+}
+
+/// <summary>
+/// The slots name presets by their Id.
+/// </summary>
+public sealed class RecoilLoadoutSettings
+{
+    public bool Enabled { get; set; }
+    public PadButton ShortcutModifier { get; set; }
+    public PadButton SelectAButton { get; set; }
+    public PadButton SelectBButton { get; set; }
+    public PadButton SelectBaselineButton { get; set; }
+    public bool AutoSwitch { get; set; }
+    public PadButton SwapButton { get; set; }
+    public string? SlotAId { get; set; }
+    public string? SlotBId { get; set; }
+    public string? BaselineId { get; set; }
 }

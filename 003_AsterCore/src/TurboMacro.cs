@@ -25,7 +25,7 @@ public static class TurboMacro
         if (!IsSingleButton(button)) throw new ArgumentOutOfRangeException(nameof(button), "Choose one controller button.");
         if (intervalMs is < MinimumIntervalMs or > MaximumIntervalMs) throw new ArgumentOutOfRangeException(nameof(intervalMs),
             $"Turbo intervals must be between {MinimumIntervalMs} and {MaximumIntervalMs} milliseconds.");
-        if (mode is not (MacroRunMode.WhileHeld or MacroRunMode.ToggleOn))
+        if (mode is not (MacroRunMode.WhileHeld or MacroRunMode.Toggle))
             throw new ArgumentOutOfRangeException(nameof(mode), "Turbo must repeat while held or toggle on and off.");
 
         return new MacroDefinition
@@ -46,7 +46,7 @@ public static class TurboMacro
             throw new ArgumentOutOfRangeException(nameof(triggerKind), "Choose one analog controller trigger.");
         if (intervalMs is < MinimumIntervalMs or > MaximumIntervalMs) throw new ArgumentOutOfRangeException(nameof(intervalMs),
             $"Turbo intervals must be between {MinimumIntervalMs} and {MaximumIntervalMs} milliseconds.");
-        if (mode is not (MacroRunMode.WhileHeld or MacroRunMode.ToggleOn))
+        if (mode is not (MacroRunMode.WhileHeld or MacroRunMode.Toggle))
             throw new ArgumentOutOfRangeException(nameof(mode), "Turbo must repeat while held or toggle on and off.");
         var kind = triggerKind == MacroTriggerKind.LeftTrigger ? MacroStepKind.SetLeftTrigger : MacroStepKind.SetRightTrigger;
         return new MacroDefinition
@@ -64,8 +64,8 @@ public static class TurboMacro
     {
         intervalMs = 0;
         // Every mismatch returns false with intervalMs left at 0.
-        if (macro is null || macro.Gesture != MacroGesture.Pulse || !macro.SuppressTrigger ||
-            macro.Mode is not (MacroRunMode.WhileHeld or MacroRunMode.ToggleOn) || macro.Steps is not { Count: 2 })
+        if (macro is null || macro.Gesture != MacroActivationGesture.Press || !macro.SuppressTrigger ||
+            macro.Mode is not (MacroRunMode.WhileHeld or MacroRunMode.Toggle) || macro.Steps is not { Count: 2 })
             return false;
         var press = macro.Steps[0];
         var release = macro.Steps[1];

@@ -96,7 +96,7 @@ public sealed class TurboShortcutState
         {
             if (!previousDown)
             {
-                if (settings.Gesture == TurboShortcutGesture.Tap) toggle = true;
+                if (settings.Gesture == TurboShortcutGesture.Press) toggle = true;
                 else { pendingHold = true; holdStarted = now; }
             }
             // now > holdStarted means a hold never fires in the frame it began, even with a HoldMs
