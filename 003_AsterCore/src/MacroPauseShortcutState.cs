@@ -92,7 +92,7 @@ public sealed class MacroPauseShortcutState
 
         // Keep the modifier while still suppressing its action so releasing
         // them in either order cannot make the remaining action leak.
-        var suppressed = tracking
+        var suppressed = tracking && consumedActions != PadButton.None
             ? settings.Modifier | consumedActions
             : PadButton.None;
         return new MacroPauseShortcutFrame(toggle, suppressed);

@@ -14,7 +14,7 @@ public sealed class MacroPauseShortcutStateTests
     {
         var profile = new ControllerProfile { MacroPauseShortcut = { Enabled = true } };
         var state = new MacroPauseShortcutState();
-        state.Update(PadButton.Back, profile, true);
+        Assert.Equal(default, state.Update(PadButton.Back, profile, true));
 
         Assert.Equal(new MacroPauseShortcutFrame(true, Chord), state.Update(Chord, profile, true));
         Assert.Equal(new MacroPauseShortcutFrame(false, Chord), state.Update(Chord, profile, true));
