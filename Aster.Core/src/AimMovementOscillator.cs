@@ -134,8 +134,8 @@ internal sealed class AimMovementOscillator
             double rounded = Math.Round(ms);
             // ms values within the rounding error of the timestamps snap to whole milliseconds, so
             // an exact 100 ms boundary does not flip on float noise.
-            double repair = ((Spacing(now) + Spacing(started)) * 500) + (Spacing(ms) * 0.5);
-            if (Math.Abs(ms - rounded) <= repair)
+            double tolerance = ((Spacing(now) + Spacing(started)) * 500) + (Spacing(ms) * 0.5);
+            if (Math.Abs(ms - rounded) <= tolerance)
             {
                 ms = rounded;
             }

@@ -73,10 +73,10 @@ public sealed class MacroPauseShortcutState
 
         // These are bits set now but not last frame. For example, Back held and then DPadUp
         // pressed gives DPadUp here and a toggle, while holding both afterwards gives nothing new.
-        PadButton actionHeldOrPressed = buttons & ~previousButtons;
+        PadButton newlyPressed = buttons & ~previousButtons;
         bool modifierPressed = (buttons & settings.Modifier) != 0;
         bool actionPressed = (buttons & settings.Action) != 0;
-        bool toggle = tracking && modifierPressed && (actionHeldOrPressed & settings.Action) != 0;
+        bool toggle = tracking && modifierPressed && (newlyPressed & settings.Action) != 0;
 
         // Once the player chords the action, hide every later hold/release,
         // including a second chord and the eventual action-only release.
