@@ -226,8 +226,7 @@ internal sealed class AimMovementOscillator
             double secondFrequency = _from + ((_to - _from) * (secondElapsed / _duration));
             double transitionCycles = (secondElapsed - firstElapsed) * (firstFrequency + secondFrequency) / 2;
             double settled = Math.Max(0, end - Math.Max(_duration, start));
-            double ramp = transitionCycles % 1 + ConstantCycles(settled, _to);
-            return ramp % 1;
+            return (transitionCycles % 1 + ConstantCycles(settled, _to)) % 1;
         }
 
         private static double ConstantCycles(double seconds, double frequency)

@@ -8,13 +8,12 @@ public static class ControllerOutputFrame
 {
     public static InputFrame Compose(InputFrame transformed, InputFrame physical)
     {
-        InputFrame frame = transformed with
+        return transformed with
         {
             Buttons = (transformed.Buttons & ~PadButton.Guide)
                 | (physical.TouchpadPressed ? PadButton.Guide : 0),
             MutePressed = false,
             TouchpadPressed = false,
         };
-        return frame;
     }
 }

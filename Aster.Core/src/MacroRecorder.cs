@@ -115,7 +115,7 @@ public sealed class MacroRecorder
 
             // Once a time has been seen, earlier timestamps are raised to the last one, so elapsed
             // time never runs backwards.
-            now = firstObservation is { } firstObserved ? Math.Max(now, lastNow) : now;
+            now = firstObservation is not null ? Math.Max(now, lastNow) : now;
             var first = firstObservation ?? (firstObservation = now).Value;
             lastNow = now;
             var start = recordingStart ?? first;
@@ -195,7 +195,7 @@ public sealed class MacroRecorder
 
             // Keeps the stop time no earlier than the last observation and no later than the
             // two-minute mark, so the final wait never exceeds the limit.
-            now = firstObservation is { } firstObserved ? Math.Max(now, lastNow) : now;
+            now = firstObservation is not null ? Math.Max(now, lastNow) : now;
             if ((recordingStart ?? firstObservation) is { } phaseStart)
             {
                 now = Math.Min(now, phaseStart + (MaximumDurationMs / 1000.0));

@@ -103,6 +103,6 @@ public static class TurboMacro
     /// Requires a nonzero value with exactly one bit set (x &amp; (x-1) clears the lowest set bit,
     /// so it is 0 only for a single bit), and the mask rejects any bit at position 15 or higher.
     /// </summary>
-    private static bool IsSingleButton(PadButton button) => button != PadButton.None && (uint)button is not 0
+    private static bool IsSingleButton(PadButton button) => button != PadButton.None
         && ((uint)button & ((uint)button - 1)) is 0 && ((uint)button & 0xFFFF8000u) is 0;
 }
